@@ -1,0 +1,84 @@
+using System;
+using System.Collections;
+using LTAjaxUpFile;
+using LTAjaxUpFile.Uploadfile.ILtCollection;
+
+namespace LTAjaxUpFile.Collection
+{
+	/// <summary>
+	/// 有lt的Collection
+	/// </summary>
+	public class LtCollection:ILtCollection
+	{
+		private ArrayList table = new ArrayList();
+
+		public void Add(string key,object obj)
+		{
+			this.table.Add(obj);
+		}
+
+		private string CreateKey()
+		{
+			string returnkey = "lt_" + Environment.TickCount.ToString();
+			return returnkey;
+		}
+		public  object this[string index]
+		{
+			get
+			{
+				UpFileContext t = null;
+				for(int i = 0; i < this.table.Count;i++)
+				{
+					t = this.table[i] as UpFileContext;
+					if(t.guidkey.Split('_')[0] == index.Split('_')[0])
+					{
+						return t;
+					}
+				}
+				return null;
+			}
+			set
+			{
+				UpFileContext t = null;
+				for(int i = 0; i < this.table.Count;i++)
+				{
+					t = this.table[i] as UpFileContext;
+					if(t.guidkey == index)
+						this.table[i] = value;
+				}
+			}
+		}
+
+
+		public object GetItem(string index)
+		{
+			object a = this[index];
+			return a;
+		}
+
+
+		public void Remove(string guid)
+		{
+			UpFileContext tt = null;
+			for (int i = 0; i < table.Count; i++)
+			{
+				tt = this.table[i] as UpFileContext;
+				if (tt.guidkey.Split('_')[0] == guid.Split('_')[0])
+				{
+					this.table.Remove(tt);
+				}
+			}
+		}
+
+		public void DiposeObjTable()
+		{
+
+			this.table.Clear();
+
+		}
+	}
+
+
+
+
+}

@@ -1,0 +1,9 @@
+namespace LTAjaxUpFile
+{
+	public class UpLoadFileModel
+	{
+		public UpLoadFileModel()
+		{
+		}
+	}
+}

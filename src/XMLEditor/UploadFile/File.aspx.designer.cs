@@ -1,0 +1,7 @@
+namespace UploadFile
+{
+    public partial class File
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

@@ -1,0 +1,229 @@
+using System;
+using System.Data;
+using System.Web;
+using System.IO;
+
+namespace LTAjaxUpFile.hc
+{
+	public class UpFile:IHttpHandler
+	{
+		private int m_FindBoundaryIndex(byte[] sourcestr,byte[] searchstr)
+		{ 
+			int flagIndex = 0;
+
+			int index = 0;
+
+			bool ok = false;
+
+			while (flagIndex < sourcestr.Length - searchstr.Length)
+			{
+				index = 0;
+				if (sourcestr[flagIndex]  == '\r')
+				{
+					while (true)
+					{
+						if (sourcestr[flagIndex] != searchstr[index])
+							{
+							ok = false;
+							break;
+						}
+						flagIndex ++;
+						index ++;
+						ok = true;
+
+						if (index >= searchstr.Length)
+							break;
+					}
+				}
+				if (ok)
+				{
+					return flagIndex - searchstr.Length;
+				}
+
+				flagIndex ++;
+			}
+
+			return 0;
+		}
+
+
+
+		public void ProcessRequest(HttpContext context) 
+		{
+
+			ContextManager cm = ContextManager.GetInstance();
+
+			HttpWorkerRequest workrequest = (HttpWorkerRequest)((IServiceProvider) context).GetService( typeof (HttpWorkerRequest)); // 这个request包含stream
+
+
+			byte[] data = null;
+
+			data = workrequest.GetPreloadedEntityBody();
+
+			string userpath = context.Request.QueryString["userpath"];
+
+			if(!Directory.Exists(context.Server.MapPath(userpath)))
+			{
+				Directory.CreateDirectory(context.Server.MapPath(userpath));
+			}
+
+			int filetotalbytes = int.Parse(workrequest.GetKnownRequestHeader(11));
+
+
+			string SearchFileStr = "\r\n\r\n";
+			string BorderStr = "\r\n-----------------------------";
+
+			byte[] SearchFileK = System.Text.Encoding.ASCII.GetBytes(SearchFileStr);
+
+			byte[] BorderK = System.Text.Encoding.ASCII.GetBytes(BorderStr);
+
+			bool lastbytesokflag = false;
+
+			string receivestr = HttpContext.Current.Request.ContentEncoding.GetString(data);
+
+			int oneLen = receivestr.Length ;
+
+			int fileStartIndex = receivestr.IndexOf(SearchFileStr) + 4; //for end
+
+			string filename = "\\bfilename=.+\\.[a-z|A-Z]+";
+
+			filename = System.Text.RegularExpressions.Regex.Match(receivestr.Substring(0,oneLen),filename).ToString();
+
+			string descrip = "\\bname=.+;";
+			descrip = System.Text.RegularExpressions.Regex.Match(receivestr.Substring(0,oneLen),descrip).ToString();
+
+			descrip = descrip.Split('=')[1];
+			descrip = descrip.Replace("\"","").Replace(";","").Trim();
+
+			string serverFileName = DateTime.Now.GetHashCode().ToString() + "." + filename.Substring(filename.LastIndexOf(".")+1);
+
+			fileStartIndex = m_FindBoundaryIndex(data,SearchFileK);
+
+			int fileEndIndex;
+
+			if (receivestr.Substring(receivestr.Length - 4) != "--\r\n")
+			{
+
+				fileEndIndex = data.Length;
+
+				lastbytesokflag = true;
+
+			}
+			else
+			{
+
+				fileEndIndex = m_FindBoundaryIndex(data,BorderK);
+			}
+			
+
+
+			UpFileContext newcontext = new UpFileContext();
+
+			newcontext.fileLength = filetotalbytes ;
+
+			newcontext.fileOffset = (fileEndIndex - (fileStartIndex+4));
+
+			newcontext.filename = serverFileName;
+			newcontext.oldfilename = filename.Split('\\')[filename.Split('\\').Length-1];
+
+			newcontext.guidkey = descrip + "_" + newcontext.oldfilename;
+
+			descrip = newcontext.guidkey;
+
+			int tempi = int.Parse(context.Cache[descrip.Split('_')[0] + CacheKeys.Cache_FileMax].ToString());
+			userpath = context.Cache[descrip.Split('_')[0] + CacheKeys.Cache_Path].ToString();
+
+			if(tempi < filetotalbytes)
+			{
+
+				newcontext.status = UpFileStatus.Oversize;
+				cm.AddUploadFileSession(ref newcontext,context);
+
+			}
+			else
+			{
+
+				cm.AddUploadFileSession(ref newcontext,context);
+
+
+				FileStream fileinputstream = new FileStream(context.Server.MapPath(userpath + "\\" + serverFileName),FileMode.Create,FileAccess.ReadWrite);
+
+				string l = newcontext.guidkey;
+
+				fileinputstream.Write(data,fileStartIndex+4,fileEndIndex - (fileStartIndex+4));
+
+
+
+
+				if (lastbytesokflag && !workrequest.IsEntireEntityBodyIsPreloaded())
+				{
+					int len = 0;
+
+					byte[] str = new byte[1024];
+                    
+					while (true)
+					{
+						if (!workrequest.IsClientConnected())//检查客户端连接状态是否断开，如果断开客户端，则删除服务器上已传的垃圾
+						{
+							fileinputstream.Close();
+							File.Delete(context.Server.MapPath(userpath + "\\" + serverFileName));
+
+							cm = ContextManager.GetInstance();
+
+							UpFileContext tempRContext = cm[l];
+
+							cm.RemoveUploadFileSession(tempRContext.guidkey,context);
+
+							return;
+
+						}
+
+						cm = ContextManager.GetInstance();
+
+						len = workrequest.ReadEntityBody(str,str.Length);
+
+						fileinputstream.Write(str,0,len);
+
+						UpFileContext tempCContext = cm[descrip];
+
+						tempCContext.fileOffset += len;
+
+						tempCContext.fluxps = tempCContext.AccountNetworkFlux(len);
+
+						tempCContext.lastTimeRecv = Environment.TickCount;
+
+						cm.ReplaceItem(tempCContext.guidkey,tempCContext,context);
+						if (len <= 0)
+							break;
+
+					}
+				}
+				fileinputstream.Close();
+
+
+				cm = ContextManager.GetInstance();
+
+				UpFileContext tempContext = cm[descrip];
+
+				tempContext.status = UpFileStatus.Finished;
+
+				tempContext.fileServName = context.Server.MapPath(userpath + "\\" + serverFileName);
+
+				cm.ReplaceItem(tempContext.guidkey,tempContext,context);
+
+
+
+				context.Response.Write("ok");
+			}//else
+
+		}
+		public bool IsReusable 
+		{
+			get 
+			{
+				return true;
+			}
+		}
+	}
+
+}
