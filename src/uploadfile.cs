@@ -25,6 +25,7 @@ namespace LTAjaxUpFile.hc
 						if (sourcestr[flagIndex] != searchstr[index])
 							{
 							ok = false;
+							flagIndex -= index;
 							break;
 						}
 						flagIndex ++;
@@ -71,7 +72,7 @@ namespace LTAjaxUpFile.hc
 
 
 			string SearchFileStr = "\r\n\r\n";
-			string BorderStr = "\r\n-----------------------------";
+			string BorderStr = "\r\n--" + context.Request.ContentType.Split(new string[] {"boundary="},StringSplitOptions.None)[1];
 
 			byte[] SearchFileK = System.Text.Encoding.ASCII.GetBytes(SearchFileStr);
 
@@ -124,7 +125,7 @@ namespace LTAjaxUpFile.hc
 			newcontext.fileOffset = (fileEndIndex - (fileStartIndex+4));
 
 			newcontext.filename = serverFileName;
-			newcontext.oldfilename = filename.Split('\\')[filename.Split('\\').Length-1];
+			newcontext.oldfilename = filename.Split('\\','"')[filename.Split('\\','"').Length-1];
 
 			newcontext.guidkey = descrip + "_" + newcontext.oldfilename;
 

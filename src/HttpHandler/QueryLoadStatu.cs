@@ -155,7 +155,7 @@ namespace LTAjaxUpFile.Uploadfile
 			if(c.Request.QueryString["Reset"] != null)
 			{
 
-				c.Application["lt.upfile"] = null;
+				ContextManager.GetInstance().DisposeCollection(c);
 				c.Response.Write("Reset ok");
 			}
 

@@ -41,7 +41,7 @@ namespace UploadFile
 
             id = Guid.NewGuid();
 
-            saveFileName = Server.MapPath(string.Format("~\\Files\\{0}.jpg", id));
+            saveFileName = Server.MapPath(string.Format("~/Files/{0}.jpg", id));
 
             Request.Files[0].SaveAs(saveFileName);
 
