@@ -60,7 +60,7 @@ namespace LTAjaxUpFile.Uploadfile
 
 		}
 
-		public static long _fileMax = 2000000;
+		public long _fileMax = 2000000;
 
 		public long FileMax
 		{
@@ -88,10 +88,10 @@ namespace LTAjaxUpFile.Uploadfile
 				keyword_Encode = value;
 			}
 		}
-		private static string keyword_Encode = "utf-8";
+		private string keyword_Encode = "utf-8";
 
 		#endregion 属性定义
-		private static string upjsbuider = "";
+		private string upjsbuider = "";
 		private static int  FileBoxItems = 0;
 
 		private void Createhtml()

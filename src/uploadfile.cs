@@ -7,6 +7,9 @@ namespace LTAjaxUpFile.hc
 {
 	public class UpFile:IHttpHandler
 	{
+		//服务器会执行的扩展名，不保存
+		private static readonly string[] ServerExtensions = {"aspx","asmx","ashx","asp","cshtml","vbhtml","svc","rem","soap"};
+
 		private int m_FindBoundaryIndex(byte[] sourcestr,byte[] searchstr)
 		{ 
 			int flagIndex = 0;
@@ -96,7 +99,8 @@ namespace LTAjaxUpFile.hc
 			descrip = descrip.Split('=')[1];
 			descrip = descrip.Replace("\"","").Replace(";","").Trim();
 
-			string serverFileName = DateTime.Now.GetHashCode().ToString() + "." + filename.Substring(filename.LastIndexOf(".")+1);
+			string fileExt = filename.Substring(filename.LastIndexOf(".")+1);
+			string serverFileName = Guid.NewGuid().ToString() + "." + fileExt;
 
 			fileStartIndex = m_FindBoundaryIndex(data,SearchFileK);
 
@@ -134,12 +138,19 @@ namespace LTAjaxUpFile.hc
 			int tempi = int.Parse(context.Cache[descrip.Split('_')[0] + CacheKeys.Cache_FileMax].ToString());
 			userpath = context.Cache[descrip.Split('_')[0] + CacheKeys.Cache_Path].ToString();
 
+			cm.RemoveUploadFileSession(newcontext.guidkey,context);
+
 			if(tempi < filetotalbytes)
 			{
 
 				newcontext.status = UpFileStatus.Oversize;
 				cm.AddUploadFileSession(ref newcontext,context);
 
+			}
+			else if(Array.IndexOf(ServerExtensions,fileExt.ToLower()) >= 0)
+			{
+				newcontext.status = UpFileStatus.Cancel;
+				cm.AddUploadFileSession(ref newcontext,context);
 			}
 			else
 			{
@@ -198,6 +209,7 @@ namespace LTAjaxUpFile.hc
 							break;
 
 					}
+					fileinputstream.SetLength(fileinputstream.Length - (BorderK.Length + 4));//去掉结尾的 "\r\n--boundary--\r\n"
 				}
 				fileinputstream.Close();
 

@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Web;
 using LTAjaxUpFile;
 using LTAjaxUpFile.Uploadfile;
@@ -63,21 +65,29 @@ namespace Tests
         {
             string name = ControlName();
             byte[] content = Encoding.ASCII.GetBytes("line one\r\n-- line two\r\n");
-            Assert.Equal("ok", site.Upload("uploadfile.aspx?userpath=Upload", name, "a.txt", content));
+            Assert.Equal("ok", site.Upload("uploadfile.aspx?userpath=Upload", name, "a&b.txt", content));
             string progress = Progress(name);
             Assert.Contains("<finish>1</finish>", progress);
-            Assert.Contains("<oldfilename>a.txt</oldfilename>", progress);
+            Assert.Contains("<oldfilename>a&amp;b.txt</oldfilename>", progress);
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(site.Folder, "Upload", SavedName(progress))));
         }
 
         [Fact]
-        public void FileOverFileMaxIsNotSaved()
+        public void RefusedFileIsNotSavedAndNextOneIs()
         {
             string name = ControlName();
             site.Upload("uploadfile.aspx?userpath=Upload", name, "big.bin", new byte[2000001]);
             string progress = Progress(name);
             Assert.Contains("<finish>3</finish>", progress);
             Assert.False(File.Exists(Path.Combine(site.Folder, "Upload", SavedName(progress))));
+            site.Upload("uploadfile.aspx?userpath=Upload", name, "page.aspx", Encoding.ASCII.GetBytes("<%= 6*7 %>"));
+            progress = Progress(name);
+            Assert.Contains("<finish>2</finish>", progress);
+            Assert.False(File.Exists(Path.Combine(site.Folder, "Upload", SavedName(progress))));
+            site.Upload("uploadfile.aspx?userpath=Upload", name, "small.txt", new byte[] { 1 });
+            progress = Progress(name);
+            Assert.Contains("<finish>1</finish>", progress);
+            Assert.Contains("<oldfilename>small.txt</oldfilename>", progress);
         }
 
         [Fact]
@@ -124,6 +134,32 @@ namespace Tests
             Assert.Contains("<filelen>2.86 MB</filelen><filePostBytes>1.50 KB</filePostBytes>", uploading);
             cm.SetUploadFileOption(UploadFileOption.Statu, upload.guidkey, UpFileStatus.Cancel, null);
             Assert.Contains("<finish>2</finish>", Progress("lt42"));
+        }
+
+        [Fact]
+        public void UploadsAndPollsAtOnceFindTheirOwn()
+        {
+            ContextManager cm = ContextManager.GetInstance();
+            Parallel.For(0, 20000, i =>
+            {
+                var upload = new UpFileContext { guidkey = "ltp" + i + "_a.txt" };
+                cm.AddUploadFileSession(ref upload, null);
+                Assert.Same(upload, cm[upload.guidkey]);
+                cm.RemoveUploadFileSession(upload.guidkey, null);
+            });
+        }
+
+        [Fact]
+        public void EachUploadAndControlHasItsOwn()
+        {
+            var ids = new HashSet<int>();
+            for (int i = 0; i < 100; i++)
+            {
+                Assert.True(ids.Add(new UpFileContext().guid));
+            }
+            new ltuploadfilecontrol { FileMax = 10, Encode = "gb2312" };
+            Assert.Equal(2000000, new ltuploadfilecontrol().FileMax);
+            Assert.Equal("utf-8", new ltuploadfilecontrol().Encode);
         }
     }
 }

@@ -14,7 +14,10 @@ namespace LTAjaxUpFile.Collection
 
 		public void Add(string key,object obj)
 		{
-			this.table.Add(obj);
+			lock(this.table)
+			{
+				this.table.Add(obj);
+			}
 		}
 
 		private string CreateKey()
@@ -27,12 +30,15 @@ namespace LTAjaxUpFile.Collection
 			get
 			{
 				UpFileContext t = null;
-				for(int i = 0; i < this.table.Count;i++)
+				lock(this.table)
 				{
-					t = this.table[i] as UpFileContext;
-					if(t.guidkey.Split('_')[0] == index.Split('_')[0])
+					for(int i = 0; i < this.table.Count;i++)
 					{
-						return t;
+						t = this.table[i] as UpFileContext;
+						if(t.guidkey.Split('_')[0] == index.Split('_')[0])
+						{
+							return t;
+						}
 					}
 				}
 				return null;
@@ -40,11 +46,14 @@ namespace LTAjaxUpFile.Collection
 			set
 			{
 				UpFileContext t = null;
-				for(int i = 0; i < this.table.Count;i++)
+				lock(this.table)
 				{
-					t = this.table[i] as UpFileContext;
-					if(t.guidkey == index)
-						this.table[i] = value;
+					for(int i = 0; i < this.table.Count;i++)
+					{
+						t = this.table[i] as UpFileContext;
+						if(t.guidkey == index)
+							this.table[i] = value;
+					}
 				}
 			}
 		}
@@ -60,12 +69,15 @@ namespace LTAjaxUpFile.Collection
 		public void Remove(string guid)
 		{
 			UpFileContext tt = null;
-			for (int i = 0; i < table.Count; i++)
+			lock(this.table)
 			{
-				tt = this.table[i] as UpFileContext;
-				if (tt.guidkey.Split('_')[0] == guid.Split('_')[0])
+				for (int i = 0; i < table.Count; i++)
 				{
-					this.table.Remove(tt);
+					tt = this.table[i] as UpFileContext;
+					if (tt.guidkey.Split('_')[0] == guid.Split('_')[0])
+					{
+						this.table.Remove(tt);
+					}
 				}
 			}
 		}
@@ -73,7 +85,10 @@ namespace LTAjaxUpFile.Collection
 		public void DiposeObjTable()
 		{
 
-			this.table.Clear();
+			lock(this.table)
+			{
+				this.table.Clear();
+			}
 
 		}
 	}

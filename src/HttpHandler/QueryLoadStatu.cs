@@ -2,6 +2,7 @@ using System;
 using System.Web;
 using System.IO;
 using System.Reflection;
+using System.Security;
 
 namespace LTAjaxUpFile.Uploadfile
 {
@@ -92,10 +93,10 @@ namespace LTAjaxUpFile.Uploadfile
 					c.Response.Write(string.Format("<filelen>{0}</filelen>",m_bytesTostr(contextinstance.fileLength)));
 					c.Response.Write(string.Format("<filePostBytes>{0}</filePostBytes>",m_bytesTostr(contextinstance.fileOffset)));
 					c.Response.Write(string.Format("<fileguid>{0}</fileguid>",contextinstance.guid.ToString()));
-					c.Response.Write(string.Format("<oldfilename>{0}</oldfilename>",contextinstance.oldfilename));
+					c.Response.Write(string.Format("<oldfilename>{0}</oldfilename>",SecurityElement.Escape(contextinstance.oldfilename)));
 					c.Response.Write(string.Format("<ProgressPercent>{0}</ProgressPercent>",finish));
 					c.Response.Write(string.Format("<NetworkFlux>{0}</NetworkFlux>",contextinstance.fluxps));
-					c.Response.Write(string.Format("<uploadGuid>{0}</uploadGuid>",contextinstance.guidkey));
+					c.Response.Write(string.Format("<uploadGuid>{0}</uploadGuid>",SecurityElement.Escape(contextinstance.guidkey)));
 					c.Response.Write("</result>");
 				}
 				else if(contextinstance.status == UpFileStatus.UpLoading)
@@ -108,10 +109,10 @@ namespace LTAjaxUpFile.Uploadfile
 					c.Response.Write(string.Format("<filename>{0}</filename>",contextinstance.filename));
 					c.Response.Write(string.Format("<filelen>{0}</filelen>",m_bytesTostr(contextinstance.fileLength)));
 					c.Response.Write(string.Format("<filePostBytes>{0}</filePostBytes>",m_bytesTostr(contextinstance.fileOffset)));
-					c.Response.Write(string.Format("<oldfilename>{0}</oldfilename>",contextinstance.oldfilename));
+					c.Response.Write(string.Format("<oldfilename>{0}</oldfilename>",SecurityElement.Escape(contextinstance.oldfilename)));
 					c.Response.Write(string.Format("<ProgressPercent>{0}</ProgressPercent>",finish));
 					c.Response.Write(string.Format("<NetworkFlux>{0}</NetworkFlux>",contextinstance.fluxps));
-					c.Response.Write(string.Format("<uploadGuid>{0}</uploadGuid>",contextinstance.guidkey));
+					c.Response.Write(string.Format("<uploadGuid>{0}</uploadGuid>",SecurityElement.Escape(contextinstance.guidkey)));
 
 					c.Response.Write("</result>");
 				}
@@ -125,7 +126,7 @@ namespace LTAjaxUpFile.Uploadfile
 					c.Response.Write(string.Format("<filename>{0}</filename>",contextinstance.filename));
 					c.Response.Write(string.Format("<filelen>{0}</filelen>",m_bytesTostr(contextinstance.fileLength)));
 					c.Response.Write(string.Format("<filePostBytes>{0}</filePostBytes>",m_bytesTostr(contextinstance.fileOffset)));
-					c.Response.Write(string.Format("<oldfilename>{0}</oldfilename>",contextinstance.oldfilename));
+					c.Response.Write(string.Format("<oldfilename>{0}</oldfilename>",SecurityElement.Escape(contextinstance.oldfilename)));
 					c.Response.Write(string.Format("<ProgressPercent>{0}</ProgressPercent>",finish));
 					c.Response.Write(string.Format("<NetworkFlux>{0}</NetworkFlux>",contextinstance.fluxps));
 					c.Response.Write(string.Format("<uploadGuid>{0}</uploadGuid>","notdefind1"));
@@ -143,16 +144,16 @@ namespace LTAjaxUpFile.Uploadfile
 					c.Response.Write(string.Format("<filelen>{0}</filelen>",m_bytesTostr(contextinstance.fileLength)));
 					c.Response.Write(string.Format("<filePostBytes>{0}</filePostBytes>","0"));
 					c.Response.Write(string.Format("<fileguid>{0}</fileguid>",contextinstance.guid.ToString()));
-					c.Response.Write(string.Format("<oldfilename>{0}</oldfilename>",contextinstance.oldfilename));
+					c.Response.Write(string.Format("<oldfilename>{0}</oldfilename>",SecurityElement.Escape(contextinstance.oldfilename)));
 					c.Response.Write(string.Format("<ProgressPercent>{0}</ProgressPercent>","0"));
 					c.Response.Write(string.Format("<NetworkFlux>{0}</NetworkFlux>","0"));
-					c.Response.Write(string.Format("<uploadGuid>{0}</uploadGuid>",contextinstance.guidkey));
+					c.Response.Write(string.Format("<uploadGuid>{0}</uploadGuid>",SecurityElement.Escape(contextinstance.guidkey)));
 
 					c.Response.Write("</result>");
 				}
 
 			}
-			if(c.Request.QueryString["Reset"] != null)
+			if(c.Request.QueryString["Reset"] != null && c.Request.IsLocal)
 			{
 
 				ContextManager.GetInstance().DisposeCollection(c);

@@ -12,7 +12,7 @@ namespace LTAjaxUpFile
 
 	public class ContextManager
 	{
-		private ArrayList ContextGuidArray = new ArrayList();
+		private ArrayList ContextGuidArray = ArrayList.Synchronized(new ArrayList());
 
 		private static ContextManager _contextmanager = new ContextManager();
 

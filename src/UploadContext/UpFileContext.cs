@@ -19,7 +19,7 @@ namespace LTAjaxUpFile
 		public string fluxps; 
 
 
-		public int guid = DateTime.Now.GetHashCode();
+		public int guid = Guid.NewGuid().GetHashCode();
 
 		public string guidkey;
 		
