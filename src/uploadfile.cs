@@ -138,8 +138,6 @@ namespace LTAjaxUpFile.hc
 			int tempi = int.Parse(context.Cache[descrip.Split('_')[0] + CacheKeys.Cache_FileMax].ToString());
 			userpath = context.Cache[descrip.Split('_')[0] + CacheKeys.Cache_Path].ToString();
 
-			cm.RemoveUploadFileSession(newcontext.guidkey,context);
-
 			if(tempi < filetotalbytes)
 			{
 

@@ -16,6 +16,7 @@ namespace LTAjaxUpFile.Collection
 		{
 			lock(this.table)
 			{
+				this.Remove(key);
 				this.table.Add(obj);
 			}
 		}
