@@ -71,7 +71,7 @@ namespace LTAjaxUpFile.hc
 				Directory.CreateDirectory(context.Server.MapPath(userpath));
 			}
 
-			int filetotalbytes = int.Parse(workrequest.GetKnownRequestHeader(11));
+			int filetotalbytes = int.Parse(workrequest.GetKnownRequestHeader(HttpWorkerRequest.HeaderContentLength));
 
 
 			string SearchFileStr = "\r\n\r\n";
@@ -87,7 +87,7 @@ namespace LTAjaxUpFile.hc
 
 			int oneLen = receivestr.Length ;
 
-			int fileStartIndex = receivestr.IndexOf(SearchFileStr) + 4; //for end
+			int fileStartIndex = receivestr.IndexOf(SearchFileStr) + SearchFileStr.Length; //for end
 
 			string filename = "\\bfilename=.+\\.[a-z|A-Z]+";
 
@@ -126,7 +126,7 @@ namespace LTAjaxUpFile.hc
 
 			newcontext.fileLength = filetotalbytes ;
 
-			newcontext.fileOffset = (fileEndIndex - (fileStartIndex+4));
+			newcontext.fileOffset = (fileEndIndex - (fileStartIndex+SearchFileK.Length));
 
 			newcontext.filename = serverFileName;
 			newcontext.oldfilename = filename.Split('\\','"')[filename.Split('\\','"').Length-1];
@@ -160,7 +160,7 @@ namespace LTAjaxUpFile.hc
 
 				string l = newcontext.guidkey;
 
-				fileinputstream.Write(data,fileStartIndex+4,fileEndIndex - (fileStartIndex+4));
+				fileinputstream.Write(data,fileStartIndex+SearchFileK.Length,fileEndIndex - (fileStartIndex+SearchFileK.Length));
 
 
 
