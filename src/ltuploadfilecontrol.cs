@@ -96,9 +96,8 @@ namespace LTAjaxUpFile.Uploadfile
 
 		private void Createhtml()
 		{
-			string tickcount = "lt";
 			int boxIndex = FileBoxItems++;
-			string uploadfilecontrolsname = tickcount + Environment.TickCount + boxIndex.ToString();
+			string uploadfilecontrolsname = "lt" + Environment.TickCount + boxIndex.ToString();
 
 			this.Context.Cache[uploadfilecontrolsname + CacheKeys.Cache_FileMax] = FileMax;
 			this.Context.Cache[uploadfilecontrolsname + CacheKeys.Cache_Path] = _serverPath;

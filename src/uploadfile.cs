@@ -60,9 +60,7 @@ namespace LTAjaxUpFile.hc
 			HttpWorkerRequest workrequest = (HttpWorkerRequest)((IServiceProvider) context).GetService( typeof (HttpWorkerRequest)); // 这个request包含stream
 
 
-			byte[] data = null;
-
-			data = workrequest.GetPreloadedEntityBody();
+			byte[] data = workrequest.GetPreloadedEntityBody();
 
 			string userpath = context.Request.QueryString["userpath"];
 
@@ -85,16 +83,14 @@ namespace LTAjaxUpFile.hc
 
 			string receivestr = HttpContext.Current.Request.ContentEncoding.GetString(data);
 
-			int oneLen = receivestr.Length ;
-
 			int fileStartIndex = receivestr.IndexOf(SearchFileStr) + SearchFileStr.Length; //for end
 
 			string filename = "\\bfilename=.+\\.[a-z|A-Z]+";
 
-			filename = System.Text.RegularExpressions.Regex.Match(receivestr.Substring(0,oneLen),filename).ToString();
+			filename = System.Text.RegularExpressions.Regex.Match(receivestr,filename).ToString();
 
 			string descrip = "\\bname=.+;";
-			descrip = System.Text.RegularExpressions.Regex.Match(receivestr.Substring(0,oneLen),descrip).ToString();
+			descrip = System.Text.RegularExpressions.Regex.Match(receivestr,descrip).ToString();
 
 			descrip = descrip.Split('=')[1];
 			descrip = descrip.Replace("\"","").Replace(";","").Trim();
@@ -158,8 +154,6 @@ namespace LTAjaxUpFile.hc
 
 				FileStream fileinputstream = new FileStream(context.Server.MapPath(userpath + "\\" + serverFileName),FileMode.Create,FileAccess.ReadWrite);
 
-				string l = newcontext.guidkey;
-
 				fileinputstream.Write(data,fileStartIndex+SearchFileK.Length,fileEndIndex - (fileStartIndex+SearchFileK.Length));
 
 
@@ -180,7 +174,7 @@ namespace LTAjaxUpFile.hc
 
 							cm = ContextManager.GetInstance();
 
-							UpFileContext tempRContext = cm[l];
+							UpFileContext tempRContext = cm[newcontext.guidkey];
 
 							cm.RemoveUploadFileSession(tempRContext.guidkey,context);
 

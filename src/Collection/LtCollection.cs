@@ -62,8 +62,7 @@ namespace LTAjaxUpFile.Collection
 
 		public object GetItem(string index)
 		{
-			object a = this[index];
-			return a;
+			return this[index];
 		}
 
 

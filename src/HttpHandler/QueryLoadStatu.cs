@@ -32,17 +32,7 @@ namespace LTAjaxUpFile.Uploadfile
 		string GetResult(UpFileContext cax)
 		{
 
-			string r = "";
-
-			string t = "";
-
-			r = "(font color='red')"+ m_bytesTostr(cax.fileOffset) +"(/font)/";
-
-			t = m_bytesTostr(cax.fileLength);
-
-			string s = r + t;
-
-			return  s;
+			return "(font color='red')"+ m_bytesTostr(cax.fileOffset) +"(/font)/" + m_bytesTostr(cax.fileLength);
 
 		}
 
@@ -63,7 +53,7 @@ namespace LTAjaxUpFile.Uploadfile
 
 				if (contextinstance != null)
 				{
-					finish = ((int)(contextinstance.fileOffset*1.0f / contextinstance.fileLength*1.0f*10)).ToString();
+					finish = ((int)(contextinstance.fileOffset*1.0f / contextinstance.fileLength*10)).ToString();
 				}
 
 				if(contextinstance == null)
@@ -210,8 +200,7 @@ namespace LTAjaxUpFile.Uploadfile
 
 			if(size > 1048576)
 			{
-				float tempMegBps = size/1048576.0f;
-				return tempMegBps.ToString("0.00 MB") ;
+				return (size/1048576.0f).ToString("0.00 MB") ;
 			}
 			else if(size > 1024)
 			{

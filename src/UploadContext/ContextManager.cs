@@ -85,11 +85,7 @@ namespace LTAjaxUpFile
 		{
 			get
 			{
-				UpFileContext returnStr;
-
-				returnStr = (UpFileContext)this._MyCollection[key];
-
-				return returnStr;
+				return (UpFileContext)this._MyCollection[key];
 			}
 
 		}

@@ -55,8 +55,7 @@ namespace LTAjaxUpFile
 				int flux = readbyteSize/Period;
 				if(flux > 1048576)
 				{
-					float tempMegBps = flux/1048576.0f;
-					StrNetWorkFlux = tempMegBps.ToString("0.00 M/秒");
+					StrNetWorkFlux = (flux/1048576.0f).ToString("0.00 M/秒");
 				}
 				else if(flux > 1024)
 				{

@@ -17,9 +17,7 @@ namespace UploadFile
             //使用key获取Guid
             Guid id = new Guid(Request.QueryString["key"]);
 
-            string fileName;
-
-            fileName = Server.MapPath(string.Format("~/Files/{0}.jpg",id));
+            string fileName = Server.MapPath(string.Format("~/Files/{0}.jpg",id));
 
             Response.ContentType = "image/jpeg";
 
