@@ -102,8 +102,8 @@ namespace LTAjaxUpFile.Uploadfile
 			this.Context.Cache[uploadfilecontrolsname + CacheKeys.Cache_FileMax] = FileMax;
 			this.Context.Cache[uploadfilecontrolsname + CacheKeys.Cache_Path] = _serverPath;
 
-			string script = HttpContext.Current.Request.FilePath;
-			string[] splitstr = script.Split('/');
+			string pagepath = HttpContext.Current.Request.FilePath;
+			string[] splitstr = pagepath.Split('/');
 			upjsbuider ="";
 
 			upjsbuider += "<LINK href=\"QueryLoadStatu.aspx?js=uploadcontrolStyles.css\" type=\"text/css\" rel=\"stylesheet\">";

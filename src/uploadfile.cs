@@ -131,10 +131,10 @@ namespace LTAjaxUpFile.hc
 
 			descrip = newcontext.guidkey;
 
-			int tempi = int.Parse(context.Cache[descrip.Split('_')[0] + CacheKeys.Cache_FileMax].ToString());
+			int fileMax = int.Parse(context.Cache[descrip.Split('_')[0] + CacheKeys.Cache_FileMax].ToString());
 			userpath = context.Cache[descrip.Split('_')[0] + CacheKeys.Cache_Path].ToString();
 
-			if(tempi < filetotalbytes)
+			if(fileMax < filetotalbytes)
 			{
 
 				newcontext.status = UpFileStatus.Oversize;
@@ -163,7 +163,7 @@ namespace LTAjaxUpFile.hc
 				{
 					int len = 0;
 
-					byte[] str = new byte[1024];
+					byte[] buffer = new byte[1024];
                     
 					while (true)
 					{
@@ -184,9 +184,9 @@ namespace LTAjaxUpFile.hc
 
 						cm = ContextManager.GetInstance();
 
-						len = workrequest.ReadEntityBody(str,str.Length);
+						len = workrequest.ReadEntityBody(buffer,buffer.Length);
 
-						fileinputstream.Write(str,0,len);
+						fileinputstream.Write(buffer,0,len);
 
 						UpFileContext tempCContext = cm[descrip];
 

@@ -13,7 +13,7 @@ namespace LTAjaxUpFile.Uploadfile
 		public void ProcessRequest(HttpContext context) 
 		{
 
-			StrFileSize(context);
+			AnswerQuery(context);
 
 		}
 
@@ -29,14 +29,14 @@ namespace LTAjaxUpFile.Uploadfile
 		{
 		}
 
-		string GetResult(UpFileContext cax)
+		string GetResult(UpFileContext contextinstance)
 		{
 
-			return "(font color='red')"+ m_bytesTostr(cax.fileOffset) +"(/font)/" + m_bytesTostr(cax.fileLength);
+			return "(font color='red')"+ m_bytesTostr(contextinstance.fileOffset) +"(/font)/" + m_bytesTostr(contextinstance.fileLength);
 
 		}
 
-		private void StrFileSize(HttpContext c)
+		private void AnswerQuery(HttpContext c)
 		{
 
 

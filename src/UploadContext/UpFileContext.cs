@@ -68,9 +68,9 @@ namespace LTAjaxUpFile
 
 				return StrNetWorkFlux;
 			}
-			catch(Exception sz)
+			catch(Exception ex)
 			{
-				return sz.Message;
+				return ex.Message;
 			}
 		}
 			
